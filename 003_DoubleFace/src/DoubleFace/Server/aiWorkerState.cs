@@ -1,0 +1,9 @@
+namespace ZalvaVo.DoubleFace.Server
+{
+	public enum aiWorkerState
+	{
+		Alive,
+		NotStarted,
+		NotInitialized
+	}
+}

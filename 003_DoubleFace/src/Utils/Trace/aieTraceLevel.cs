@@ -1,0 +1,11 @@
+namespace ZalvaVo.DoubleFace.Utils
+{
+	public enum aieTraceLevel
+	{
+		Critical=0,
+		Error=1,
+		Warning=2,
+		InformationLevel1=3,
+		InformationLevel2=4,
+	}
+}

@@ -1,0 +1,7 @@
+namespace ZalvaVo
+{
+	public interface ICollectionItem
+	{
+		string Key{get;set;}
+	}
+}
