@@ -267,7 +267,7 @@ namespace ZalvaVo.Data.AiTree
                     foreach (object key in m_prefs.Keys)
                     {
                         AiPreference ipref = (AiPreference)m_prefs[key];
-                        node.AppendChild(ipref.Xml);
+                        node.AppendChild(doc.ImportNode(ipref.Xml, true));
                     }
                 }
                 return node;
@@ -446,7 +446,7 @@ namespace ZalvaVo.Data.AiTree
             System.Xml.XmlNode root = XmlDoc.CreateElement("AiTreeNode");
             foreach (AiTreeItem item in this)
             {
-                root.AppendChild(item.Xml);
+                root.AppendChild(XmlDoc.ImportNode(item.Xml, true));
             }
             XmlDoc = null;
             return root;
@@ -797,12 +797,13 @@ namespace ZalvaVo.Data.AiTree
 
             if (m_skin != null)
             {
-                root.AppendChild(m_skin.Xml);
+                root.AppendChild(XmlDoc.ImportNode(m_skin.Xml, true));
             }
 
             if (this.Count > 0)
             {
-                System.Xml.XmlNode child = ((ZalvaVo.DoubleFace.Data.IXmlProvider)this).Xml;
+                System.Xml.XmlNode child = XmlDoc.CreateElement(ZalvaVo.Data.AiTree.AiTreeData.XmlDataTagName);
+                child.InnerXml = base.GetNode().InnerXml;
                 // Ajout des attributs SelectedNodesData, SelectedNodesId, openedNode et openedDepth
                 att = XmlDoc.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeData.XmlSelectedNodesDataAttributesName);
                 att.Value = this.FromStringCollection(this.SelectedNodesData);
@@ -859,7 +860,7 @@ namespace ZalvaVo.Data.AiTree
     /// Composant élémentaire d'affichage AiTree / d'entrée AiSelect
     /// </summary>
     [DefaultPropertyAttribute("Text")]
-    public class AiTreeItem : ZalvaVo.DoubleFace.Data.ICollectionItem, ZalvaVo.DoubleFace.Data.IXmlProvider
+    public class AiTreeItem : ZalvaVo.ICollectionItem, ZalvaVo.DoubleFace.Data.IXmlProvider
     {
         /// <summary>
         /// Balise XML constitutive des AiTreeItem
@@ -1218,6 +1219,7 @@ namespace ZalvaVo.Data.AiTree
         {
             System.Xml.XmlDocument xmlD = new System.Xml.XmlDocument();
             System.Xml.XmlNode itemNode = ((ZalvaVo.DoubleFace.Data.IXmlProvider)this.ChildItems).Xml;
+            xmlD = itemNode.OwnerDocument;
 
             System.Xml.XmlAttribute attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlTextAttributeName);
             attribute.Value = m_text;

@@ -59,7 +59,7 @@ namespace ZalvaVo.DoubleFace.Data
 					if (pi != null)
 					{
 						pi.SetValue(prov, xml, null);
-						status = true;
+						status = SetProvider((IDataProvider)prov, dataSrc, ext);
 					}
 				}
 			}
@@ -87,6 +87,7 @@ namespace ZalvaVo.DoubleFace.Data
 				{
 					xmlDoc.LoadXml(provider.XmlString);
 					xmlDoc.Save(fullPath);
+					status = true;
 				}
 				catch (XmlException)
 				{

@@ -109,7 +109,7 @@ namespace ZalvaVo.DoubleFace.Server
 				if (controlID != null && controlID.Length > 0)
 				{
 					Message cmd = new Message();
-					cmd.CommandCode = (short)eCommandCode.SELECT_DS;
+					cmd.CommandCode = (short)eCommandCode.SETSRC;
 					cmd.Params.Add(eCommandParameter.AI_ID.ToString("F"), aiID);
 					cmd.Params.Add(eCommandParameter.SRC_ID.ToString("F"), controlID);
 					cmd.Params.Add(eCommandParameter.SRC_VAL.ToString("F"), dataSource);

@@ -7,5 +7,7 @@ namespace ZalvaVo.DoubleFace.Utils
 		Warning=2,
 		InformationLevel1=3,
 		InformationLevel2=4,
+		InformationLevel4=5,
+		Report=6
 	}
 }

@@ -5,6 +5,7 @@ namespace ZalvaVo.DoubleFace.Utils
 		Server=0,
 		Client=1,
 		Worker=2,
-		Other=3
+		Other=3,
+		Control=4
 	}
 }

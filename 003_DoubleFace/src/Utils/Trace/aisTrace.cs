@@ -74,6 +74,17 @@ namespace ZalvaVo.DoubleFace.Utils
 		
 		public static void Log(aieTraceLevel level,aieTraceSource source,string message)
 		{
+			try
+			{
+				lock(typeof(aisTrace))
+				{
+					Directory.CreateDirectory(LogFolder);
+					File.AppendAllText(LogFilePath,string.Format("{0} {1} {2}: {3}{4}",DateTime.Now,TraceLevel(level),TraceSource(source),message,Environment.NewLine));
+				}
+			}
+			catch(Exception)
+			{
+			}
 		}
 
 		private static string TraceLevel(aieTraceLevel level)
@@ -94,7 +105,11 @@ namespace ZalvaVo.DoubleFace.Utils
 					msg="Information";
 					break;
 				case aieTraceLevel.InformationLevel2:
+				case aieTraceLevel.InformationLevel4:
 					msg="Information detail";
+					break;
+				case aieTraceLevel.Report:
+					msg="Report";
 					break;
 				default:
 					msg="Unreferenced";
@@ -117,6 +132,9 @@ namespace ZalvaVo.DoubleFace.Utils
 					break;
 				case aieTraceSource.Worker:
 					src="ZalvaVo WorkerThread";
+					break;
+				case aieTraceSource.Control:
+					src="ZalvaVo Control";
 					break;
 				default:
 					src="ZalvaVo";
