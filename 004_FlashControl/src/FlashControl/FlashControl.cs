@@ -361,7 +361,10 @@ namespace ZalvaVo.WinForm
 
 		private void reloadTimer_Tick(object sender, System.EventArgs e)
 		{
-
+			if(HasBeenResized)
+			{
+				Reload();
+			}
 		}
 
 		private void Reload()
