@@ -59,8 +59,8 @@ namespace ZalvaVo.Data.AiTree
         {
             return String.Format("<{0} {1}=\"{2}\" {3}=\"{4}\" {5}=\"{6}\"/>"
                 , AiPreference.XmlTagPreference
-                , AiPreference.XmlNameAttributeName, Name
-                , AiPreference.XmlTypeAttributeName, TypeName
+                , AiPreference.XmlNameAttributeName, aisTextConv.XMLEncode(Name)
+                , AiPreference.XmlTypeAttributeName, aisTextConv.XMLEncode(TypeName)
                 , AiPreference.XmlValueAttributeName, aisTextConv.XMLEncode(Value));
         }
 
@@ -223,8 +223,8 @@ namespace ZalvaVo.Data.AiTree
                 System.Text.StringBuilder str = new StringBuilder();
                 str.AppendFormat("<{0} {1}=\"{2}\" {3}=\"{4}\""
                     , ZalvaVo.Data.AiTree.AiSkin.XmlTagSkin
-                    , ZalvaVo.Data.AiTree.AiSkin.XmlNameAttributeName, this.m_name
-                    , ZalvaVo.Data.AiTree.AiSkin.XmlSrcAttributeName, this.m_src);
+                    , ZalvaVo.Data.AiTree.AiSkin.XmlNameAttributeName, aisTextConv.XMLEncode(this.m_name)
+                    , ZalvaVo.Data.AiTree.AiSkin.XmlSrcAttributeName, aisTextConv.XMLEncode(this.m_src));
 
                 if (m_prefs != null && m_prefs.Count > 0)
                 {
@@ -521,6 +521,7 @@ namespace ZalvaVo.Data.AiTree
         public override void Clear()
         {
             m_skin = null;
+            m_selectedNodesId = m_selectedNodesData = m_openNodes = m_openDepths = null;
             base.Clear();
         }
 
@@ -676,7 +677,7 @@ namespace ZalvaVo.Data.AiTree
                 if (strTemp.Length > 0)
                 {
                     strResult += strResult.Length > 0 ? sep : "";
-                    strResult += strTemp + sep;
+                    strResult += strTemp;
                 }
             }
             return strResult;
@@ -724,10 +725,10 @@ namespace ZalvaVo.Data.AiTree
 
             str.AppendFormat("<{0} {1}=\"{2}\" {3}=\"{4}\" {5}=\"{6}\" {7}=\"{8}\">"
                 , ZalvaVo.Data.AiTree.AiTreeData.XmlDataTagName
-                , ZalvaVo.Data.AiTree.AiTreeData.XmlSelectedNodesDataAttributesName, this.FromStringCollection(this.SelectedNodesData)
-                , ZalvaVo.Data.AiTree.AiTreeData.XmlSelectedNodesIdAttributesName, this.FromStringCollection(this.SelectedNodesId)
-                , ZalvaVo.Data.AiTree.AiTreeData.XmlOpenNodesAttributesName, this.FromStringCollection(this.OpenNodes)
-                , ZalvaVo.Data.AiTree.AiTreeData.XmlOpenDepthsAttributesName, this.FromStringCollection(this.OpenDepths)
+                , ZalvaVo.Data.AiTree.AiTreeData.XmlSelectedNodesDataAttributesName, aisTextConv.XMLEncode(this.FromStringCollection(this.SelectedNodesData))
+                , ZalvaVo.Data.AiTree.AiTreeData.XmlSelectedNodesIdAttributesName, aisTextConv.XMLEncode(this.FromStringCollection(this.SelectedNodesId))
+                , ZalvaVo.Data.AiTree.AiTreeData.XmlOpenNodesAttributesName, aisTextConv.XMLEncode(this.FromStringCollection(this.OpenNodes))
+                , ZalvaVo.Data.AiTree.AiTreeData.XmlOpenDepthsAttributesName, aisTextConv.XMLEncode(this.FromStringCollection(this.OpenDepths))
                 );
 
             // Ajoute le code XML du composant AiTreeItemCollection
@@ -742,7 +743,7 @@ namespace ZalvaVo.Data.AiTree
         protected override bool ReadNode(System.Xml.XmlNode node)
         {
             bool bSuccessful = false;
-            for (System.Xml.XmlNode subNode = node.FirstChild; subNode != null; subNode = subNode.NextSibling)
+            for (System.Xml.XmlNode subNode = node != null ? node.FirstChild : null; subNode != null; subNode = subNode.NextSibling)
             {
                 switch (subNode.Name)
                 {

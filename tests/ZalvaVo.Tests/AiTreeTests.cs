@@ -18,7 +18,7 @@ namespace ZalvaVo.Tests
 			string xml = Text(DoubleFaceTests.SampleTree());
 			Assert.Contains("<aiObject classname=\"ZalvaVo.Data.AiTree.AiTreeData, ZalvaVo.AiTreeDataProvider, Version=", xml);
 			Assert.Contains("<Skin name=\"blue\" src=\"skins/blue\"><Pref name=\"back\" type=\"color\" value=\"#00f\"/></Skin>", xml);
-			Assert.Contains("<Data selectedNodesData=\"d1;\" selectedNodesId=\"n1;\" openNodes=\"n1;\" openDepths=\"2;\">", xml);
+			Assert.Contains("<Data selectedNodesData=\"d1\" selectedNodesId=\"n1\" openNodes=\"n1\" openDepths=\"2\">", xml);
 			Assert.Contains("<AiTreeNode Text=\"Root &lt;&amp;&gt; &quot;1&quot;\" Icon=\"folder.gif\" OpenedIcon=\"open.gif\" Url=\"http://zalvavo/?a=1&amp;b=2\" Target=\"main\" Method=\"GET\" id=\"n1\" Data=\"d1\" color=\"red\"><AiTreeNode Text=\"Child\"", xml);
 
 			AiTreeData read = new AiTreeData();
@@ -39,12 +39,33 @@ namespace ZalvaVo.Tests
 		}
 
 		[Fact]
+		public void ReadOfXmlWithoutATreeIsFalse()
+		{
+			Assert.False(new AiTreeData().Read("<Zalvavo><other/></Zalvavo>"));
+		}
+
+		[Fact]
+		public void QuotesAndAmpersandsInSkinAndNodeListsComeBack()
+		{
+			AiTreeData tree = DoubleFaceTests.SampleTree();
+			tree.Skin = new AiSkin("a \"b\" & c", "skins?x=1&y=<2>");
+			tree.SelectedNodesData.Add("d&\"2\"");
+			tree.OpenNodes.Add("<n2>");
+			AiTreeData read = new AiTreeData();
+			Assert.True(read.Read(Text(tree)));
+			Assert.Equal("a \"b\" & c", read.Skin.Name);
+			Assert.Equal("skins?x=1&y=<2>", read.Skin.Src);
+			Assert.Equal("d&\"2\"", read.SelectedNodesData[1]);
+			Assert.Equal("<n2>", read.OpenNodes[1]);
+		}
+
+		[Fact]
 		public void DomFormOfTreeItemSkinAndPreferenceCanBeSetBack()
 		{
 			AiTreeData tree = DoubleFaceTests.SampleTree();
 			XmlNode node = ((IXmlProvider)tree).Xml;
 			Assert.Equal("aiObject", node.Name);
-			Assert.Equal("n1;", node.SelectSingleNode("Data").Attributes["selectedNodesId"].Value);
+			Assert.Equal("n1", node.SelectSingleNode("Data").Attributes["selectedNodesId"].Value);
 			AiTreeData back = new AiTreeData();
 			((IXmlProvider)back).Xml = node;
 			Assert.Equal(Text(tree), Text(back));
