@@ -114,6 +114,11 @@ namespace ZalvaVo.Tests
 			Assert.True(aiServer.RunningStatus(ref ip, ref port, null, null, null, false));
 			other.Stop();
 			Assert.False(aiServer.RunningStatus(ref ip, ref port, null, "tree", m_fx.Folder, false));
+			other.Run();
+			Assert.True(aiServer.RunningStatus(ref ip, ref port, null, null, null, false));
+			other.Dispose();
+			other.Dispose();
+			new aiServer("127.0.0.1", ServerFixture.Port + 2).Stop();
 		}
 
 		[Fact]
@@ -121,6 +126,24 @@ namespace ZalvaVo.Tests
 		{
 			Assert.Equal(m_fx.Folder, Send(eCommandCode.GETSRC).Params["SRC_VAL"]);
 			Assert.Equal(eResponseCode.NODATA, Send(eCommandCode.GETSRC, "SRC_ID", "other").eCode);
+
+			// a peer that answers SETSRC with a failure: not running for this control
+			TcpListener peer = new TcpListener(IPAddress.Loopback, ServerFixture.Port + 3);
+			peer.Start();
+			Thread answer = new Thread(delegate()
+			{
+				using (Socket s = peer.AcceptSocket())
+				{
+					aisCommunication.ReadMessage(s);
+					aisCommunication.SendMessage(s, new Answer(eResponseCode.NOTSET).ToString());
+				}
+			});
+			answer.Start();
+			string ip = "127.0.0.1";
+			int port = ServerFixture.Port + 3;
+			Assert.False(aiServer.RunningStatus(ref ip, ref port, null, "tree", m_fx.Folder, false));
+			answer.Join();
+			peer.Stop();
 		}
 
 		[Fact]
@@ -215,6 +238,7 @@ namespace ZalvaVo.Tests
 			Assert.Equal(150, back.CommandCode);
 			Assert.Equal(msg.Params["XMLDATA"], back.Params["XMLDATA"]);
 			Assert.Equal("", back.Params["AI_ID"]);
+			Assert.Equal("", aisTextConv.AsciiString(new System.Collections.ArrayList()));
 		}
 	}
 }

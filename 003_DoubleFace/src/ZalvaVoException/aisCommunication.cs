@@ -67,6 +67,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 					}
 
 					ex=null;
+					exCode=DoubleFaceExceptionCode.none;
 				}
 				while(!CheckTimeOut(InytDate,msgTimeOut,100)); //check timeout with : 100ms ;each time we receive a character the time is reset...
 
@@ -108,7 +109,10 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 					while (true) //loop until message completed 
 					{
 						if(decreasing && chs>=length)
+						{
 							exCode=DoubleFaceExceptionCode.maxsize;
+							break;
+						}
 
 						if(s.Available>0)
 						{
@@ -120,7 +124,10 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 								break;
 							}
 							else
+							{
 								buffer.WriteByte(b[0]);
+								chs++;
+							}
 							
 							date = DateTime.Now.Ticks; //new inyt
 						}
@@ -128,7 +135,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 							break;
 					}
 
-					if(exCode!=DoubleFaceExceptionCode.ok)  //no error / no close
+					if(exCode==DoubleFaceExceptionCode.none && buffer.Length==0)  //nothing received in time
 						exCode=DoubleFaceExceptionCode.timeout;
 
 				}

@@ -131,7 +131,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 		public static byte[] AsciiBytes(ArrayList l,int index,int count)
 		{
 			byte[] b=null;
-			if(l!=null && l.Count>0)
+			if(l!=null)
 			{
 				b=new byte[count];
 				l.CopyTo(index,b,0,count);

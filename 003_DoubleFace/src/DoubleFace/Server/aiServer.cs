@@ -122,7 +122,8 @@ namespace ZalvaVo.DoubleFace.Server
 					status = (a.eCode == eResponseCode.SRCSET);
 					a = null;
 				}
-				status = true;
+				else
+					status = true;
 			}
 			catch(SocketException)
 			{
@@ -132,9 +133,10 @@ namespace ZalvaVo.DoubleFace.Server
 			}
 			finally
 			{
-				if (socket != null && socket.Connected)
+				if (socket != null)
 				{
-					socket.Shutdown(SocketShutdown.Both);
+					if (socket.Connected)
+						socket.Shutdown(SocketShutdown.Both);
 					socket.Close();
 				}
 				socket = null;
@@ -239,8 +241,11 @@ namespace ZalvaVo.DoubleFace.Server
 				}
 			}			
 			m_srvThread = null;
-			m_srvListener.Stop();
-			m_callers.Clear();
+			if (m_srvListener != null)
+				m_srvListener.Stop();
+			m_srvListener = null;
+			if (m_callers != null)
+				m_callers.Clear();
 		}
 		
 		public void Dispose()
@@ -333,7 +338,7 @@ namespace ZalvaVo.DoubleFace.Server
 		
 		public override string ToString()
 		{
-			return this.Message + Environment.NewLine + "\t" + new StackTrace();
+			return this.Message + Environment.NewLine + "\t" + this.StackTrace;
 		}
 		
 		private aiServerExceptionType	m_type;

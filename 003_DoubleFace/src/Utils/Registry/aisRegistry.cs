@@ -78,6 +78,8 @@ namespace ZalvaVo.DoubleFace.Utils
 					subKey=subKey.OpenSubKey(keyName,true);
 				else if(create)
 					subKey=subKey.CreateSubKey(keyName);
+				else
+					subKey=null;
 			}
 			else if(create)
 			{

@@ -45,6 +45,8 @@ namespace ZalvaVo.DoubleFace.Utils
 							el=EventLogEntryType.Information;
 							break;
 						case aieTraceLevel.InformationLevel2:
+						case aieTraceLevel.InformationLevel4:
+						case aieTraceLevel.Report:
 							el=EventLogEntryType.Information;
 							break;
 						default:
@@ -52,6 +54,7 @@ namespace ZalvaVo.DoubleFace.Utils
 							break;   
 					}
 					logger.WriteEntry(msg,el); 
+					logger.Close();
 				}
 			}
 			Log(level,source,message);
