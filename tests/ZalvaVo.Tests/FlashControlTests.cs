@@ -86,6 +86,8 @@ namespace ZalvaVo.Tests
 			m_cancel = true;
 			m_flash.MoviePath = "/tmp/movies/other.swf";
 			Assert.Equal("http://localhost/form", m_browser.LocationURL);
+			Assert.Equal("", m_last.PostString);
+			Assert.Equal(0, m_last.PostFields.Count);
 		}
 
 		[Fact]

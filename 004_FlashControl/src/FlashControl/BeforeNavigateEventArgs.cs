@@ -49,7 +49,7 @@ namespace ZalvaVo.WinForm
 			{
 				if(m_postString == null)
 				{
-					m_postString = Encoding.ASCII.GetString((byte[])m_postData);
+					m_postString = m_postData != null ? Encoding.ASCII.GetString((byte[])m_postData) : string.Empty;
 				}
 				return m_postString;
 			}
@@ -62,11 +62,11 @@ namespace ZalvaVo.WinForm
 				if(m_postFields == null)
 				{
 					m_postFields = new NameValueCollection();
-					string[] parts = PostString.Split(new Char[]{'&'});
+					string[] parts = PostString.Split(new Char[]{'&'},StringSplitOptions.RemoveEmptyEntries);
 					foreach(string part in parts)
 					{
 						string[] fields = part.Split(new Char[]{'='},2);
-						m_postFields.Add(fields[0],fields[1]);
+						m_postFields.Add(fields[0],fields.Length > 1 ? fields[1] : string.Empty);
 					}
 				}
 				return m_postFields;
