@@ -172,11 +172,12 @@ namespace ToolboxInstallerAddIn
             {
                 if (this.tbRegKey == null)
                 {
-                    RegistryKey appKey = Registry.LocalMachine.OpenSubKey("Software");
+                    RegistryKey appKey = Registry.LocalMachine.OpenSubKey(@"Software\ZalvaVo");
                     if (appKey != null)
-                        appKey = appKey.OpenSubKey("ZalvaVo");
-                    if (appKey != null)
+                    {
                         this.tbRegKey = appKey.OpenSubKey(RegEntries);
+                        appKey.Close();
+                    }
                 }
                 return this.tbRegKey;
 
@@ -193,6 +194,8 @@ namespace ToolboxInstallerAddIn
                 this.alreadyDisposed = true;
                 this.applicationObject = null;
                 this.tb = null;
+                if (this.tbRegKey != null)
+                    this.tbRegKey.Close();
                 this.tbRegKey = null;
                 this.ctrlTab = null;
                 GC.SuppressFinalize(this);
