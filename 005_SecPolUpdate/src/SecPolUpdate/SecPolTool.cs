@@ -83,6 +83,7 @@ namespace SecPolUpdate
 							
 							if(!onlyRemove && !configedHash.Contains(keyvalue[1])) 
 							{
+								process.Close();
 								processInfo = new ProcessStartInfo(caspolPath,trustArgs);
 								processInfo.CreateNoWindow = true;
 								processInfo.RedirectStandardOutput = true; 
@@ -97,12 +98,15 @@ namespace SecPolUpdate
 								configedHash.Add(keyvalue[1]);
 							}
 						}
-						catch(Win32Exception)
+						catch(Win32Exception e)
 						{
+							Log(logPath, "Caspol.exe could not be started : "+e.Message);
 						}
 						finally
 						{
 							processInfo = null;
+							if(process != null)
+								process.Close();
 							process = null;
 						}
 					}
