@@ -190,7 +190,7 @@ namespace ElroMex
 				for (int idx= 0; idx < args.Length; idx++) 
 				{
 					string param= args[idx];
-					string[] parsed= param.Split(':');
+					string[] parsed= param.Split(new char[]{':'}, 2);
 					if (parsed.Length == 2) 
 					{
 						if (parsed[0].StartsWith(@"/")  ||  parsed[0].StartsWith(@"-")) 
