@@ -28,11 +28,11 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 
 		public static string ReadMessage(Socket s,long length,int timeOut,int msgTimeOut)
 		{
-			string Message=null; //commands/response 
+			string message=null; //commands/response 
 
 			if(s!=null && s.Connected)
 			{
-				long InytDate=DateTime.Now.Ticks;
+				long initDate=DateTime.Now.Ticks;
 				DoubleFaceExceptionCode exCode=DoubleFaceExceptionCode.none;
 				Exception ex=null;
 				bool stopped=false;
@@ -40,8 +40,8 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 				{
 					try
 					{
-						Message+=ReadNullTermLine(s);
-						if(Server.Message.CheckMessageCompleted(Message)) 
+						message+=ReadNullTermLine(s);
+						if(Message.CheckMessageCompleted(message)) 
 						{
 							stopped=true;
 							break; //to normal exit
@@ -55,7 +55,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 					
 					//reset TimeChrono if characters where received with success...
 					if(exCode==DoubleFaceExceptionCode.none)
-						InytDate=DateTime.Now.Ticks; //reset TimeChrono
+						initDate=DateTime.Now.Ticks; //reset TimeChrono
 
 					//check some special error code cases...
 					if(exCode==DoubleFaceExceptionCode.closed || 
@@ -69,7 +69,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 					ex=null;
 					exCode=DoubleFaceExceptionCode.none;
 				}
-				while(!CheckTimeOut(InytDate,msgTimeOut,100)); //check timeout with : 100ms ;each time we receive a character the time is reset...
+				while(!CheckTimeOut(initDate,msgTimeOut,100)); //check timeout with : 100ms ;each time we receive a character the time is reset...
 
 				if(!stopped)
 					exCode=DoubleFaceExceptionCode.timeout; //over the time to receive message
@@ -83,7 +83,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 				}
 			}
 
-			return Message;
+			return message;
 		}
 		
 		public static string ReadNullTermLine(Socket s)
@@ -92,7 +92,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 		}
 		public static string ReadNullTermLine(Socket s,int length,int timeOut)
 		{
-			string Message=null;
+			string message=null;
 
 			if(s!=null && s.Connected) 
 			{
@@ -129,7 +129,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 								chs++;
 							}
 							
-							date = DateTime.Now.Ticks; //new inyt
+							date = DateTime.Now.Ticks; //new init
 						}
 						else if(CheckTimeOut(date,15,100)) //stay open 15 sec / verify each 100 ms
 							break;
@@ -157,11 +157,11 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 				if(buffer.Length>0)
 				{
 					byte [] b=buffer.ToArray();
-					Message=aisTextConv.Utf8String(b);
+					message=aisTextConv.Utf8String(b);
 				}
 			}
 
-			return Message;
+			return message;
 		}
 
 		public static void SendNullTermLine(Socket s,string txt)

@@ -179,7 +179,7 @@ namespace ZalvaVo.DoubleFace //namesspace for other module to be included
 		{	
 			foreach(char c in str)
 			{
-				if(((int)c)>127) return false;
+				if(c>127) return false;
 			}
 
 			return true;

@@ -224,8 +224,7 @@ namespace ZalvaVo.DoubleFace.Server
 				aiWorker wrk = m_callers.GetFreeWorker(m_srvListener.AcceptSocket());
 				if (wrk != null)
 				{
-					EndPoint p = wrk.CallingSocket.RemoteEndPoint;
-					wrk.RemoteEndPoint = (IPEndPoint)p;
+					wrk.RemoteEndPoint = (IPEndPoint)wrk.CallingSocket.RemoteEndPoint;
 					wrk.HandleCall();
 				}
 			}
