@@ -424,7 +424,7 @@ namespace ZalvaVo.Data.AiTree
             }
             while (node != null)
             {
-                if (string.Compare(node.Name, "AiTreeNode", true) == 0)
+                if (string.Compare(node.Name, ZalvaVo.Data.AiTree.AiTreeItem.XmlTagName, true) == 0)
                 {
                     ZalvaVo.Data.AiTree.AiTreeItem itm = this.Add();
                     itm.Xml = node;
@@ -443,7 +443,7 @@ namespace ZalvaVo.Data.AiTree
         protected virtual System.Xml.XmlNode GetNode()
         {
             System.Xml.XmlDocument XmlDoc = new System.Xml.XmlDocument();
-            System.Xml.XmlNode root = XmlDoc.CreateElement("AiTreeNode");
+            System.Xml.XmlNode root = XmlDoc.CreateElement(ZalvaVo.Data.AiTree.AiTreeItem.XmlTagName);
             foreach (AiTreeItem item in this)
             {
                 root.AppendChild(XmlDoc.ImportNode(item.Xml, true));
@@ -879,9 +879,9 @@ namespace ZalvaVo.Data.AiTree
         private const string XmlIconAttributeName = "Icon";
 
         /// <summary>
-        /// Nom de l'attribut XML du composant AiTreeItem : OpendenIcon
+        /// Nom de l'attribut XML du composant AiTreeItem : OpenedIcon
         /// </summary>
-        private const string XmlOpendIconAttributeName = "OpenedIcon";
+        private const string XmlOpenedIconAttributeName = "OpenedIcon";
 
         /// <summary>
         /// Nom de l'attribut XML du composant AiTreeItem : Url
@@ -1175,7 +1175,7 @@ namespace ZalvaVo.Data.AiTree
                             m_icon = att.Value;
                             break;
 
-                        case ZalvaVo.Data.AiTree.AiTreeItem.XmlOpendIconAttributeName:
+                        case ZalvaVo.Data.AiTree.AiTreeItem.XmlOpenedIconAttributeName:
                             m_openedIcon = att.Value;
                             break;
 
@@ -1218,9 +1218,8 @@ namespace ZalvaVo.Data.AiTree
         /// </summary>
         private System.Xml.XmlNode GetXML()
         {
-            System.Xml.XmlDocument xmlD = new System.Xml.XmlDocument();
             System.Xml.XmlNode itemNode = ((ZalvaVo.DoubleFace.Data.IXmlProvider)this.ChildItems).Xml;
-            xmlD = itemNode.OwnerDocument;
+            System.Xml.XmlDocument xmlD = itemNode.OwnerDocument;
 
             System.Xml.XmlAttribute attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlTextAttributeName);
             attribute.Value = m_text;
@@ -1228,43 +1227,43 @@ namespace ZalvaVo.Data.AiTree
             if (m_icon != null && m_icon.Length > 0)
             {
                 attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlIconAttributeName);
-                attribute.Value = m_icon.ToString();
+                attribute.Value = m_icon;
                 itemNode.Attributes.Append(attribute);
             }
             if (m_openedIcon != null && m_openedIcon.Length > 0)
             {
-                attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlOpendIconAttributeName);
-                attribute.Value = m_openedIcon.ToString();
+                attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlOpenedIconAttributeName);
+                attribute.Value = m_openedIcon;
                 itemNode.Attributes.Append(attribute);
             }
             if (m_url != null && m_url.Length > 0)
             {
                 attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlUrlAttributeName);
-                attribute.Value = m_url.ToString();
+                attribute.Value = m_url;
                 itemNode.Attributes.Append(attribute);
             }
             if (m_target != null && m_target.Length > 0)
             {
                 attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlTargetAttributeName);
-                attribute.Value = m_target.ToString();
+                attribute.Value = m_target;
                 itemNode.Attributes.Append(attribute);
             }
             if (m_meth != null && m_meth.Length > 0)
             {
                 attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlMethodAttributeName);
-                attribute.Value = m_meth.ToString();
+                attribute.Value = m_meth;
                 itemNode.Attributes.Append(attribute);
             }
             if (m_id != null && m_id.Length > 0)
             {
                 attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlIdAttributeName);
-                attribute.Value = m_id.ToString();
+                attribute.Value = m_id;
                 itemNode.Attributes.Append(attribute);
             }
             if (m_data != null && m_data.Length > 0)
             {
                 attribute = xmlD.CreateAttribute(ZalvaVo.Data.AiTree.AiTreeItem.XmlDataAttributeName);
-                attribute.Value = m_data.ToString();
+                attribute.Value = m_data;
                 itemNode.Attributes.Append(attribute);
             }
 
@@ -1301,7 +1300,7 @@ namespace ZalvaVo.Data.AiTree
                 }
                 if (m_openedIcon != null && m_openedIcon.Length > 0)
                 {
-                    str.AppendFormat(" {0}=\"{1}\"", XmlOpendIconAttributeName, aisTextConv.XMLEncode(m_openedIcon));
+                    str.AppendFormat(" {0}=\"{1}\"", XmlOpenedIconAttributeName, aisTextConv.XMLEncode(m_openedIcon));
                 }
                 if (m_url != null && m_url.Length > 0)
                 {
