@@ -11,7 +11,7 @@ namespace ZalvaVo.WinForm
 	{
 		private object m_headers = null;
 		private object m_postData =  null;
-		private object m_uRL = null;
+		private object m_url = null;
 		private object m_targetFrameName = null;
 		private string m_postString = null;
 		private NameValueCollection m_postFields = null;
@@ -21,7 +21,7 @@ namespace ZalvaVo.WinForm
 		{
 			m_headers = headers;
 			m_postData = postData;
-			m_uRL = url;
+			m_url = url;
 			m_targetFrameName = targetFrameName;
 		}
 
@@ -36,7 +36,7 @@ namespace ZalvaVo.WinForm
 		}
 		public object Url
 		{
-			get{ return m_uRL;}
+			get{ return m_url;}
 		}
 		public object Target
 		{
