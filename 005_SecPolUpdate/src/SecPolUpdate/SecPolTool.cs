@@ -55,7 +55,7 @@ namespace SecPolUpdate
 			
 			if(File.Exists(caspolPath)&&allowedDirs != null&&allowedDirs.Length > 0)
 			{
-				ArrayList configedHash = new ArrayList(); 
+				ArrayList configuredUrls = new ArrayList(); 
 				foreach(string urlItem in allowedDirs)
 				{
 					string[] keyvalue = urlItem.Split('|');
@@ -75,13 +75,11 @@ namespace SecPolUpdate
 							processInfo.UseShellExecute = false;
 							processInfo.WindowStyle = ProcessWindowStyle.Hidden;
 							process = Process.Start(processInfo);
-							StreamReader reader = process.StandardOutput;
-							string output = reader.ReadToEnd();
-							reader = null;
+							string output = process.StandardOutput.ReadToEnd();
 							process.WaitForExit();
 							Log(logPath, output);
 							
-							if(!onlyRemove && !configedHash.Contains(keyvalue[1])) 
+							if(!onlyRemove && !configuredUrls.Contains(keyvalue[1])) 
 							{
 								process.Close();
 								processInfo = new ProcessStartInfo(caspolPath,trustArgs);
@@ -90,12 +88,10 @@ namespace SecPolUpdate
 								processInfo.UseShellExecute = false;
 								processInfo.WindowStyle = ProcessWindowStyle.Hidden;
 								process = Process.Start(processInfo);
-								StreamReader reader2 = process.StandardOutput;
-								output = reader2.ReadToEnd();
-								reader2 = null;
+								output = process.StandardOutput.ReadToEnd();
 								process.WaitForExit();
 								Log(logPath, output);
-								configedHash.Add(keyvalue[1]);
+								configuredUrls.Add(keyvalue[1]);
 							}
 						}
 						catch(Win32Exception e)
@@ -111,9 +107,9 @@ namespace SecPolUpdate
 						}
 					}
 				}
-				if(configedHash != null)
-					configedHash.Clear();
-				configedHash = null;
+				if(configuredUrls != null)
+					configuredUrls.Clear();
+				configuredUrls = null;
 			}
 			else if( allowedDirs == null || allowedDirs.Length == 0)
 			{
