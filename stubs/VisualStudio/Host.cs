@@ -15,7 +15,7 @@ namespace VisualStudio
 {
 	public class Host
 	{
-		public const string ToolBoxWindow = "{B1E99781-AB81-11D0-B683-00AA00A3EE26}";
+		public const string ToolBoxWindow = Constants.vsWindowKindToolbox;
 
 		public readonly ArrayList Commands = new ArrayList();
 		public readonly Tab Tabs = new Tab(null, null);

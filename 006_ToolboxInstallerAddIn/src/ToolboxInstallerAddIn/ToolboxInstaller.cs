@@ -156,7 +156,7 @@ namespace ToolboxInstallerAddIn
             {
                 if (tb == null && applicationObject != null)
                 {
-                    Window oWindow = applicationObject.Windows.Item("{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
+                    Window oWindow = applicationObject.Windows.Item(Constants.vsWindowKindToolbox);
                     tb = (oWindow != null) ? (oWindow.Object as ToolBox) : null;
                 }
 
