@@ -439,23 +439,23 @@ namespace ElroMex
 				{
 					if(String.Compare(childNode.Name, "option", true) == 0)
 					{
-						ComboItem language = new ComboItem();
+						ComboItem know = new ComboItem();
 
-						language.label = childNode.InnerText;
+						know.label = childNode.InnerText;
 						XmlAttribute valueAttribute = childNode.Attributes["value"];
 						if(valueAttribute != null)
-							language.code = valueAttribute.Value;
-						cmbKnow.Items.Add(language);
+							know.code = valueAttribute.Value;
+						cmbKnow.Items.Add(know);
 					}
 					childNode = childNode.NextSibling;
 				}
 			}
 			else
 			{
-				ComboItem language = new ComboItem();
-				language.code = "error";
-				language.label = "Unavailable";
-				cmbKnow.Items.Add(language);
+				ComboItem know = new ComboItem();
+				know.code = "error";
+				know.label = "Unavailable";
+				cmbKnow.Items.Add(know);
 			}
 		}
 		/// <summary>
